@@ -55,12 +55,12 @@ namespace PACNET
       }
       
       /// <summary>
-      /// CodeBase is the location of the executing assembly, so this is its directory.
+      /// Location is the file of the executing assembly, so this is its directory.
       /// </summary>
       public static string GetAppPath()
       {
           Assembly assembly = System.Reflection.Assembly.GetExecutingAssembly();
-          string filePath = assembly.GetName().CodeBase;
+          string filePath = assembly.Location;
           return Path.GetDirectoryName(filePath);
       }
 
