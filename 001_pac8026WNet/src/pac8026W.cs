@@ -116,11 +116,9 @@ namespace pac8026WNet
         /// </summary>
         private static string AscArr2Str(byte[] b)
         {
-            // Converts the whole 32-byte buffer from ASCII to UTF-16, so the result is twice as
-            // long as the input; taking only b.Length bytes of it keeps the first half, which is
-            // 16 characters. Any unused bytes after the native text come back as '\0' characters
-            // in the string.
-            return Encoding.Unicode.GetString(Encoding.Convert(Encoding.ASCII, Encoding.Unicode, b), 0, b.Length);
+            // Converts the whole buffer from ASCII to UTF-16 and keeps the text before the first
+            // '\0', which is where the native text ends.
+            return Encoding.Unicode.GetString(Encoding.Convert(Encoding.ASCII, Encoding.Unicode, b)).Split('\0')[0];
         }
 
         /// <summary>
