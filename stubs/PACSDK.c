@@ -414,3 +414,100 @@ int pac_WriteModuleSafeValueAO(void *hPort, int slot, int iChannel, int iAO_Tota
 int pac_ReadModuleSafeValueAO(void *hPort, int slot, int iChannel, int iAO_TotalCh, float *fValue) { return load_ao(slot, iChannel, iAO_TotalCh, fValue, 1); }
 int pac_WriteModulePowerOnValueAO_MF(void *hPort, int slot, int iChannel, int iAO_TotalCh, float fValue) { return store_ao(slot, iChannel, iAO_TotalCh, fValue, 0); }
 int pac_WriteModuleSafeValueAO_MF(void *hPort, int slot, int iChannel, int iAO_TotalCh, float fValue) { return store_ao(slot, iChannel, iAO_TotalCh, fValue, 1); }
+
+/* Module watchdog: trips when enabled and not refreshed within its timeout */
+
+int pac_SetModuleWDTConfig(void *hPort, int slot, short enStatus, int wdtTimeout, int ifWDT_Overwrite)
+{
+    struct module *m = module(slot);
+
+    if (!m)
+        return 0;
+    m->wdt_enabled = enStatus;
+    m->wdt_timeout = wdtTimeout;
+    m->wdt_overwrite = ifWDT_Overwrite;
+    m->wdt_start = now_ms();
+    return 1;
+}
+
+int pac_GetModuleWDTConfig(void *hPort, int slot, short *enStatus, int *wdtTimeout, int *ifWDT_Overwrite)
+{
+    struct module *m = module(slot);
+
+    if (!m)
+        return 0;
+    *enStatus = m->wdt_enabled;
+    *wdtTimeout = m->wdt_timeout;
+    *ifWDT_Overwrite = m->wdt_overwrite;
+    return 1;
+}
+
+int pac_RefreshModuleWDT(void *hPort, int slot)
+{
+    struct module *m = module(slot);
+
+    if (!m)
+        return 0;
+    m->wdt_start = now_ms();
+    return 1;
+}
+
+int pac_ResetModuleWDT(void *hPort, int slot)
+{
+    struct module *m = module(slot);
+
+    if (!m)
+        return 0;
+    m->wdt_tripped = 0;
+    m->wdt_start = now_ms();
+    return 1;
+}
+
+int pac_GetModuleWDTStatus(void *hPort, int slot)
+{
+    struct module *m = module(slot);
+
+    return m && m->wdt_tripped;
+}
+
+short pac_GetModuleLastOutputSource(void *hPort, int slot)
+{
+    struct module *m = module(slot);
+
+    return m ? m->source : SOURCE_POWER_ON;
+}
+
+int pac_InitModuleWDTInterrupt(int slot, PAC_CALLBACK_FUNC f)
+{
+    struct module *m = module(slot);
+
+    if (!m)
+        return 0;
+    m->callback = f;
+    return 1;
+}
+
+int pac_SetModuleWDTInterruptStatus(int slot, short enStatus)
+{
+    struct module *m = module(slot);
+
+    if (!m)
+        return 0;
+    m->irq_enabled = enStatus;
+    return 1;
+}
+
+short pac_GetModuleWDTInterruptStatus(int slot)
+{
+    struct module *m = module(slot);
+
+    return m ? m->irq_enabled : 0;
+}
+
+void pac_DoEvents(void)
+{
+    int i;
+
+    for (i = 0; i < MODULES && modules[i].used; i++)
+        watch(&modules[i]);
+}
