@@ -511,3 +511,217 @@ void pac_DoEvents(void)
     for (i = 0; i < MODULES && modules[i].used; i++)
         watch(&modules[i]);
 }
+
+/* Serial ports with a loopback plug: what is sent is queued as the port's input */
+
+static struct port {
+    int used, checksum;
+    unsigned int queued, timeout[3];
+    unsigned char queue[QUEUE_SIZE];
+    char term[TERM_SIZE];
+} ports[PORTS];
+
+static struct port *port(void *hPort)
+{
+    size_t i = (size_t)hPort;
+
+    return i >= 1 && i <= PORTS && ports[i - 1].used ? &ports[i - 1] : NULL;
+}
+
+static void check_sum(const unsigned char *buf, size_t len, char *sum)
+{
+    unsigned int total = 0;
+
+    while (len--)
+        total += *buf++;
+    sprintf(sum, "%02X", total & 0xFF);
+}
+
+static int queue(struct port *p, const void *buf, size_t len)
+{
+    if (len > QUEUE_SIZE - p->queued)
+        return 0;
+    memcpy(p->queue + p->queued, buf, len);
+    p->queued += len;
+    return 1;
+}
+
+static void take(struct port *p, size_t len)
+{
+    p->queued -= len;
+    memmove(p->queue, p->queue + len, p->queued);
+}
+
+static int no_data(struct port *p)
+{
+    usleep(p->timeout[CTO_READ_TOTAL_TIMEOUT - 1] * 1000);
+    return 0;
+}
+
+static int send_line(void *hPort, const unsigned char *buf, size_t len)
+{
+    struct port *p = port(hPort);
+    char sum[3];
+
+    if (!p || !buf || len + (p->checksum ? 2 : 0) + strlen(p->term) > QUEUE_SIZE - p->queued)
+        return 0;
+    queue(p, buf, len);
+    if (p->checksum) {
+        check_sum(buf, len, sum);
+        queue(p, sum, 2);
+    }
+    return queue(p, p->term, strlen(p->term));
+}
+
+static int recv_line(void *hPort, unsigned char *buf, size_t size)
+{
+    struct port *p = port(hPort);
+    unsigned char *end;
+    size_t len;
+    int ok = 1;
+    char sum[3];
+
+    if (!p || !buf)
+        return 0;
+    end = memmem(p->queue, p->queued, p->term, strlen(p->term));
+    if (!end)
+        return no_data(p);
+    len = end - p->queue;
+    if (p->checksum) {
+        if (len >= 2)
+            check_sum(p->queue, len - 2, sum);
+        ok = len >= 2 && memcmp(sum, end - 2, 2) == 0;
+        len -= len >= 2 ? 2 : len;
+    }
+    if (len + 1 > size)
+        return 0;
+    memcpy(buf, p->queue, len);
+    buf[len] = '\0';
+    take(p, end - p->queue + strlen(p->term));
+    return ok;
+}
+
+void *uart_Open(unsigned char *ConnectionString)
+{
+    const char *s = (const char *)ConnectionString;
+    int baud, data, stop, n = 0, i;
+    char parity;
+
+    if (!s || strncmp(s, "COM", 3) != 0 || !isdigit((unsigned char)s[3]))
+        return NULL;
+    for (s += 3; isdigit((unsigned char)*s); s++)
+        ;
+    if (*s && (sscanf(s, ",%d,%c,%d,%d%n", &baud, &parity, &data, &stop, &n) != 4 || s[n]))
+        return NULL;
+    for (i = 0; i < PORTS && ports[i].used; i++)
+        ;
+    if (i == PORTS)
+        return NULL;
+    memset(&ports[i], 0, sizeof ports[i]);
+    ports[i].used = 1;
+    strcpy(ports[i].term, "\r");
+    return (void *)(size_t)(i + 1);
+}
+
+int uart_Close(void *hPort)
+{
+    struct port *p = port(hPort);
+
+    if (!p)
+        return 0;
+    p->used = 0;
+    return 1;
+}
+
+void uart_SetTerminator(void *hPort, unsigned char *szTerm)
+{
+    struct port *p = port(hPort);
+
+    if (p && szTerm)
+        snprintf(p->term, TERM_SIZE, "%s", (const char *)szTerm);
+}
+
+void uart_EnableCheckSum(void *hPort, int bEnable)
+{
+    struct port *p = port(hPort);
+
+    if (p)
+        p->checksum = bEnable != 0;
+}
+
+void uart_SetTimeOut(void *hPort, unsigned int msec, int ctoType)
+{
+    struct port *p = port(hPort);
+    int i;
+
+    for (i = 1; p && i <= 3; i++)
+        if (ctoType == CTO_TIMEOUT_ALL || ctoType == i)
+            p->timeout[i - 1] = msec;
+}
+
+int uart_Send(void *hPort, unsigned char *buf)
+{
+    return buf && send_line(hPort, buf, strlen((const char *)buf));
+}
+
+int uart_Recv(void *hPort, unsigned char *buf)
+{
+    return recv_line(hPort, buf, SIZE_MAX);
+}
+
+int uart_SendCmd(void *hPort, unsigned char *cmd, unsigned char *szResult)
+{
+    return uart_Send(hPort, cmd) && uart_Recv(hPort, szResult);
+}
+
+int uart_SendExt(void *hPort, unsigned char *buf, unsigned int out_Len)
+{
+    return send_line(hPort, buf, out_Len);
+}
+
+int uart_RecvExt(void *hPort, unsigned char *buf, unsigned int in_Len)
+{
+    return recv_line(hPort, buf, in_Len);
+}
+
+int uart_SendCmdExt(void *hPort, unsigned char *ByteCmd, unsigned int in_Len, unsigned char *ByteResult, unsigned int out_Len)
+{
+    return uart_SendExt(hPort, ByteCmd, in_Len) && uart_RecvExt(hPort, ByteResult, out_Len);
+}
+
+int uart_BinSend(void *hPort, unsigned char *buf, unsigned int in_Len)
+{
+    struct port *p = port(hPort);
+
+    return p && buf && queue(p, buf, in_Len);
+}
+
+int uart_BinRecv(void *hPort, unsigned char *buf, unsigned int in_Len)
+{
+    struct port *p = port(hPort);
+
+    if (!p || !buf)
+        return 0;
+    if (p->queued < in_Len)
+        return no_data(p);
+    memcpy(buf, p->queue, in_Len);
+    take(p, in_Len);
+    return 1;
+}
+
+int uart_BinSendCmd(void *hPort, unsigned char *ByteCmd, unsigned int in_Len, unsigned char *ByteResult, unsigned int out_Len)
+{
+    return uart_BinSend(hPort, ByteCmd, in_Len) && uart_BinRecv(hPort, ByteResult, out_Len);
+}
+
+unsigned int uart_GetDataSize(void *hPort, int data_type)
+{
+    struct port *p = port(hPort);
+
+    return p && data_type == IN_DATA ? p->queued : 0;
+}
+
+unsigned int uart_GetLineStatus(void *hPort, int pin)
+{
+    return port(hPort) && (pin == CTS || pin == DSR || pin == CD);
+}
