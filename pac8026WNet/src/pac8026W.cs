@@ -7,7 +7,7 @@ namespace pac8026WNet
     public class pac8026W
     {
         //call c++ DLL
-        private class LANNOTRA
+        private class NativeMethods
         {
             /// <summary>
             /// The entry points use the default marshalling: int is 32 bits, short is 16 bits, and
@@ -80,13 +80,13 @@ namespace pac8026WNet
         /// </summary>
         public static short LibVersion()
         {
-            short version = LANNOTRA.pac_i8026W_GetLibVersion();
+            short version = NativeMethods.pac_i8026W_GetLibVersion();
             return version;
         }
 
         public static short FirmwareVersion(int slot)
         {
-            short firVer = LANNOTRA.pac_i8026W_GetFirmwareVer(slot);
+            short firVer = NativeMethods.pac_i8026W_GetFirmwareVer(slot);
             return firVer;
         }
 
@@ -96,7 +96,7 @@ namespace pac8026WNet
             // it must be at least as large as what the library writes; 32 bytes are allocated
             // here.
             byte[] ucLibDate = new byte[32];
-            LANNOTRA.pac_i8026W_GetLibDate(ucLibDate);
+            NativeMethods.pac_i8026W_GetLibDate(ucLibDate);
             string libDate = AscArr2Str(ucLibDate);
             return libDate;
         }
@@ -107,7 +107,7 @@ namespace pac8026WNet
         /// </summary>
         public static short Init(int slot)
         {
-            short err = LANNOTRA.pac_i8026W_Init(slot);
+            short err = NativeMethods.pac_i8026W_Init(slot);
             return err;
         }
 
@@ -137,7 +137,7 @@ namespace pac8026WNet
 
         public static void WriteDO(int slot, short doVal)
         {
-            LANNOTRA.pac_i8026W_WriteDO(slot, doVal);
+            NativeMethods.pac_i8026W_WriteDO(slot, doVal);
         }
 
         /// <summary>
@@ -146,7 +146,7 @@ namespace pac8026WNet
         /// </summary>
         public static void WriteDOBit(int slot, int chIndex, short bitVal)
         {
-            LANNOTRA.pac_i8026W_WriteDOBit(slot, chIndex, bitVal);
+            NativeMethods.pac_i8026W_WriteDOBit(slot, chIndex, bitVal);
 
         }
 
@@ -156,7 +156,7 @@ namespace pac8026WNet
 
         public static short ReadDIO(int slot, ref short diVal, ref short doVal, Byte[] diBitArr, Byte[] doBitArr)
         {
-            return LANNOTRA.pac_i8026W_ReadDIO(slot, ref diVal, ref doVal, diBitArr, doBitArr);
+            return NativeMethods.pac_i8026W_ReadDIO(slot, ref diVal, ref doVal, diBitArr, doBitArr);
         }
 
         //
@@ -165,27 +165,27 @@ namespace pac8026WNet
 
         public static short AO(int slot, int chIndex, short gain, float aoData)
         {
-            return LANNOTRA.pac_i8026W_WriteAO(slot, chIndex, gain, aoData);
+            return NativeMethods.pac_i8026W_WriteAO(slot, chIndex, gain, aoData);
         }
 
         public static short AOHex(int slot, int chIndex, short gain, short hexData)
         {
-            return LANNOTRA.pac_i8026W_WriteAOHex(slot, chIndex, gain, hexData);
+            return NativeMethods.pac_i8026W_WriteAOHex(slot, chIndex, gain, hexData);
         }
 
         public static float AOReadback(int slot, int chIndex)
         {
-            return LANNOTRA.pac_i8026W_ReadbackAO(slot, chIndex);
+            return NativeMethods.pac_i8026W_ReadbackAO(slot, chIndex);
         }
 
         public static short AOHexReadback(int slot, int chIndex)
         {
-            return LANNOTRA.pac_i8026W_ReadbackAOHex(slot, chIndex);
+            return NativeMethods.pac_i8026W_ReadbackAOHex(slot, chIndex);
         }
 
         public static void ReadAO_GainOffset(int slot, int chIndex, short gain, ref ushort gainValue, ref short offsetValue)
         {
-            LANNOTRA.pac_i8026W_ReadAO_GainOffset(slot, chIndex, gain, ref gainValue, ref offsetValue);
+            NativeMethods.pac_i8026W_ReadAO_GainOffset(slot, chIndex, gain, ref gainValue, ref offsetValue);
         }
 
         //
@@ -194,17 +194,17 @@ namespace pac8026WNet
 
         public static short ReadAIRefGainEEP(int slot, int ch, short Gain, ref ushort GainValue)
         {
-            return LANNOTRA.pac_i8026W_ReadAIRefGainEEP(slot, ch, Gain, ref GainValue);
+            return NativeMethods.pac_i8026W_ReadAIRefGainEEP(slot, ch, Gain, ref GainValue);
         }
 
         public static short ReadAIHex(int slot, int chIndex, short Gain)
         {
-            return LANNOTRA.pac_i8026W_ReadAIHex(slot, chIndex, Gain);
+            return NativeMethods.pac_i8026W_ReadAIHex(slot, chIndex, Gain);
         }
 
         public static short ReadAI(int slot, int chIndex, short gain)
         {
-            return LANNOTRA.pac_i8026W_ReadAI(slot, chIndex, gain);
+            return NativeMethods.pac_i8026W_ReadAI(slot, chIndex, gain);
         }
     }
 }
