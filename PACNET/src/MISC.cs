@@ -34,8 +34,8 @@ namespace PACNET
           byte[] unic_bytes = Unicode.GetBytes(str);
           byte[] ascii_bytes = System.Text.Encoding.Convert(Unicode, Ascii, unic_bytes);
           // The extra byte stays zero and serves as the terminator the native side expects.
-          byte[] ascii_bytes_end = new byte[(ascii_bytes.Length) + 1];
-          ascii_bytes.CopyTo(ascii_bytes_end, (int)0);
+          byte[] ascii_bytes_end = new byte[ascii_bytes.Length + 1];
+          ascii_bytes.CopyTo(ascii_bytes_end, 0);
           return ascii_bytes_end;      
       }
         
@@ -50,8 +50,7 @@ namespace PACNET
           char[] c = new char[Ascii.GetCharCount(CharStr, 0, CharStr.Length)];
           Ascii.GetChars(CharStr, 0, CharStr.Length, c, 0);
 
-          string S = new string(c);
-          return S;
+          return new string(c);
       }
       
       /// <summary>
@@ -60,8 +59,7 @@ namespace PACNET
       public static string GetAppPath()
       {
           Assembly assembly = System.Reflection.Assembly.GetExecutingAssembly();
-          string filePath = assembly.Location;
-          return Path.GetDirectoryName(filePath);
+          return Path.GetDirectoryName(assembly.Location);
       }
 
       public static string GetCurrentDirectory()

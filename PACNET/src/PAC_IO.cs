@@ -235,8 +235,7 @@ namespace PACNET
       /// </summary>
       public static Boolean GetBit(int value, int index)
       {
-          int vaue = value & (1 << index);
-          if (vaue == 0)
+          if ((value & (1 << index)) == 0)
               return false;
           else
               return true;

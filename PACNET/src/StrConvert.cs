@@ -15,8 +15,8 @@ namespace PACNET
             System.Text.Encoding Unicode = System.Text.Encoding.Unicode;
             byte[] unic_bytes = Unicode.GetBytes(str);
             byte[] ascii_bytes = System.Text.Encoding.Convert(Unicode, Ascii, unic_bytes);
-            byte[] ascii_bytes_end = new byte[(ascii_bytes.Length) + 1];
-            ascii_bytes.CopyTo(ascii_bytes_end, (int)0);
+            byte[] ascii_bytes_end = new byte[ascii_bytes.Length + 1];
+            ascii_bytes.CopyTo(ascii_bytes_end, 0);
             return ascii_bytes_end;
         }
 

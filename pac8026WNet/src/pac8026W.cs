@@ -80,14 +80,12 @@ namespace pac8026WNet
         /// </summary>
         public static short LibVersion()
         {
-            short version = NativeMethods.pac_i8026W_GetLibVersion();
-            return version;
+            return NativeMethods.pac_i8026W_GetLibVersion();
         }
 
         public static short FirmwareVersion(int slot)
         {
-            short firVer = NativeMethods.pac_i8026W_GetFirmwareVer(slot);
-            return firVer;
+            return NativeMethods.pac_i8026W_GetFirmwareVer(slot);
         }
 
         public static string LibDate()
@@ -97,8 +95,7 @@ namespace pac8026WNet
             // here.
             byte[] ucLibDate = new byte[32];
             NativeMethods.pac_i8026W_GetLibDate(ucLibDate);
-            string libDate = AscArr2Str(ucLibDate);
-            return libDate;
+            return AscArr2Str(ucLibDate);
         }
 
         /// <summary>
@@ -107,8 +104,7 @@ namespace pac8026WNet
         /// </summary>
         public static short Init(int slot)
         {
-            short err = NativeMethods.pac_i8026W_Init(slot);
-            return err;
+            return NativeMethods.pac_i8026W_Init(slot);
         }
 
         /// <summary>
