@@ -27,11 +27,8 @@ namespace PACNET
       public static extern Boolean ReadDIO_MF(IntPtr hPort, int slot, int iDI_TotalCh, int iDO_TotalCh,
                               ref UInt32 lDI_Value, ref UInt32 lDO_Value);
 
-      /// <summary>
-      /// The parameter names say DO, but the value returned is the digital input mask.
-      /// </summary>
       [DllImport("PACSDK.dll", EntryPoint = "pac_ReadDI_MF")]
-      public static extern Boolean ReadDI_MF(IntPtr hPort, int slot, int iDO_TotalCh, ref UInt32 lDO_Value);
+      public static extern Boolean ReadDI_MF(IntPtr hPort, int slot, int iDI_TotalCh, ref UInt32 lDI_Value);
 
       [DllImport("PACSDK.dll", EntryPoint = "pac_ReadDO_MF")]
       public static extern Boolean ReadDO_MF(IntPtr hPort, int slot, int iDO_TotalCh, ref UInt32 lDO_Value);
@@ -142,7 +139,7 @@ namespace PACNET
       public static extern Boolean ReadDO(IntPtr hPort, int slot, int iDO_TotalCh, ref UInt32 lDO_Value);
 
       [DllImport("PACSDK.dll", EntryPoint = "pac_ReadDI")]
-      public static extern Boolean ReadDI(IntPtr hPort, int slot, int iDO_TotalCh, ref UInt32 lDO_Value);
+      public static extern Boolean ReadDI(IntPtr hPort, int slot, int iDI_TotalCh, ref UInt32 lDI_Value);
 
       [DllImport("PACSDK.dll", EntryPoint = "pac_ReadDIO")]
       public static extern Boolean ReadDIO(IntPtr hPort, int slot, int iDI_TotalCh, int iDO_TotalCh,
